@@ -250,6 +250,87 @@ namespace ExtIO_RTLSDR_u8
         }
 
         /// <summary>
+        /// Returns -1 for an index past the end, which tells the host the list of attenuations
+        /// (here the tuner gains in dB) is over.
+        /// </summary>
+        public static unsafe IntPtr GetAttenuators(IntPtr atten_idx, float* attenuation)
+        {
+            return ExecSafe(() =>
+            {
+                float[] values = ExtIO_Proxy.GetAttenuators();
+                int i = (int)atten_idx;
+                if (values == null || i < 0 || i >= values.Length)
+                    return (IntPtr)(-1);
+
+                *attenuation = values[i];
+                return (IntPtr)(0);
+            }, (IntPtr)(-1));
+        }
+
+        public static IntPtr SetAttenuator(IntPtr atten_idx)
+        {
+            return ExecSafe(() =>
+            {
+                Logger.Trace("{0}: {1}", nameof(SetAttenuator), atten_idx);
+
+                if (ExtIO_Proxy.SetAttenuator((int)atten_idx))
+                    return (IntPtr)(0);
+
+                return (IntPtr)(-1);
+            }, (IntPtr)(-1));
+        }
+
+        public static IntPtr GetActualAttIdx()
+        {
+            return ExecSafe(() =>
+            {
+                int index = ExtIO_Proxy.GetActualAttIdx();
+                Logger.Trace("{0}: {1}", nameof(GetActualAttIdx), index);
+                return (IntPtr)index;
+            }, (IntPtr)(-1));
+        }
+
+        /// <summary>
+        /// The name buffer receives exactly 16 bytes; -1 past the end ends the host's list.
+        /// </summary>
+        public static unsafe IntPtr ExtIoGetAGCs(IntPtr agc_idx, byte* text)
+        {
+            return ExecSafe(() =>
+            {
+                string[] names = ExtIO_Proxy.ExtIoGetAGCs();
+                int i = (int)agc_idx;
+                if (names == null || i < 0 || i >= names.Length)
+                    return (IntPtr)(-1);
+
+                text2ptr(names[i], text, 16);
+                return (IntPtr)(0);
+            }, (IntPtr)(-1));
+        }
+
+        public static IntPtr ExtIoSetAGC(IntPtr agc_idx)
+        {
+            return ExecSafe(() =>
+            {
+                Logger.Trace("{0}: {1}", nameof(ExtIoSetAGC), agc_idx);
+
+                if (ExtIO_Proxy.ExtIoSetAGC((int)agc_idx))
+                    return (IntPtr)(0);
+
+                return (IntPtr)(-1);
+            }, (IntPtr)(-1));
+        }
+
+        public static IntPtr ExtIoGetActualAGCidx()
+        {
+            return ExecSafe(() =>
+            {
+                int index = ExtIO_Proxy.ExtIoGetActualAGCidx();
+                Logger.Trace("{0}: {1}", nameof(ExtIoGetActualAGCidx), index);
+                return (IntPtr)index;
+            }, (IntPtr)(-1));
+        }
+
+        /// <summary>
         /// Description and value buffers are both written with 1024 bytes.
         /// </summary>
         public static unsafe IntPtr ExtIoGetSetting(IntPtr idx, byte* pDescription, byte* pValue)

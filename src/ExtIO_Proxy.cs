@@ -500,9 +500,8 @@ namespace ExtIO_RTLSDR_u8
                     break;
                 case 10:
                     int fc;
-                    // With NumberStyles.None a leading minus sign fails parsing, so negative
-                    // corrections are never restored even though the range allows them.
-                    if (int.TryParse(txtValue, NumberStyles.None, CultureInfo.InvariantCulture, out fc) && fc >= -100000 && fc <= 100000)
+                    // A leading sign is allowed, so negative corrections are restored too.
+                    if (int.TryParse(txtValue, NumberStyles.AllowLeadingSign, CultureInfo.InvariantCulture, out fc) && fc >= -100000 && fc <= 100000)
                     {
                         _settings.FreqCorrection = fc;
                         if (ViewModel != null)
