@@ -35,6 +35,7 @@ namespace ExtIO_RTLSDR_u8.Tests
             Assert.Equal(0, ExtIO_Proxy.DeviceIndex);
             Assert.Equal(29, ExtIO_Proxy.ViewModel.GainValues.Length);
             Assert.True(ExtIO.OpenHW());
+            Assert.Equal(0, (int)ExtIO.GetStatus());
         }
 
         [Fact]
