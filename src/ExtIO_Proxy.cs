@@ -60,7 +60,7 @@ namespace ExtIO_RTLSDR_u8
 
         /// <summary>
         /// Setting a new index closes the current device first, so if opening the new one fails,
-        /// ViewModel stays null while the index keeps its old value.
+        /// ViewModel stays null and the index is -1.
         /// </summary>
         public static unsafe int DeviceIndex
         {
@@ -77,6 +77,7 @@ namespace ExtIO_RTLSDR_u8
                     _viewModel.ReadAsync -= ViewModel_OnReadAsync;
                     _viewModel.Dispose();
                     _viewModel = null;
+                    _deviceIndex = -1;
                 }
                 try
                 {

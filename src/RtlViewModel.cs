@@ -105,8 +105,11 @@ namespace ExtIO_RTLSDR_u8
 
             int err = NativeMethods.rtlsdr_open(out _deviceHandle, (uint)_deviceIndex);
 
+            // The handle and buffer above are freed before throwing, since no caller gets this
+            // instance to dispose.
             if (err != 0)
             {
+                Dispose();
                 throw new RtlException("rtlsdr_open", err);
             }
 
@@ -117,6 +120,7 @@ namespace ExtIO_RTLSDR_u8
 
             if (_deviceHandle == IntPtr.Zero)
             {
+                Dispose();
                 throw new RtlException("rtlsdr_open returned NULL handle");
             }
 

@@ -122,9 +122,10 @@ namespace ExtIO_RTLSDR_u8.RTLHW
 
 				_gains = ExtIO_Proxy.ViewModel.GainValues;
 
-				// One slider step per entry in _gains.
+				// One slider step per entry in _gains; a gain that is none of them (index -1), as
+				// after a switch to a device with fewer steps, puts the slider on the first step.
 				trkGain.SetRange(0, _gains.Length-1);
-				trkGain.Value = ExtIO_Proxy.ViewModel.GainIndex;
+				trkGain.Value = Math.Max(ExtIO_Proxy.ViewModel.GainIndex, 0);
 
 				UpdateGain();
 				chkDC.Checked = ExtIO_Proxy.ViewModel.IsDcRemove;
@@ -265,10 +266,11 @@ namespace ExtIO_RTLSDR_u8.RTLHW
 				// With no digits the box goes back to the current rate.
 				if (snumb.Length > 0)
 				{
-					uint x = uint.Parse(snumb) * mul;
-					if (x >= 0)
+					// A rate past the uint range is dropped, and the box goes back to the current rate.
+					uint x;
+					if (uint.TryParse(snumb, out x) && x <= uint.MaxValue / mul)
 					{
-						ExtIO_Proxy.ViewModel.SR = x;
+						ExtIO_Proxy.ViewModel.SR = x * mul;
 					}
 				}
 				else if (ExtIO_Proxy.ExtIoGetActualSrateIdx() >= 0)

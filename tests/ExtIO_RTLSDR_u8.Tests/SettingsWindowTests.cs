@@ -23,6 +23,7 @@ namespace ExtIO_RTLSDR_u8.Tests
 
         public void Dispose()
         {
+            Environment.SetEnvironmentVariable("RTLSDR_STUB_DEVICES", null);
             if (ExtIO_Proxy.ViewModel != null && ExtIO_Proxy.ViewModel.IsRunning)
                 ExtIO.StopHW();
             ExtIO.HideGUI();
@@ -76,6 +77,7 @@ namespace ExtIO_RTLSDR_u8.Tests
             Assert.Equal(new[] { "1: Generic RTL2832U OEM", "2: Generic RTL2832U OEM" }, devices.Items.Cast<string>());
             Assert.False(Control<CheckBox>("chkOffset").Enabled);
             ExtIO.ExtIoSetSrate((IntPtr)3);
+            ExtIO.SetAttenuator((IntPtr)20);
 
             devices.SelectedIndex = 1;
             Assert.Equal(1, ExtIO_Proxy.DeviceIndex);
@@ -88,6 +90,14 @@ namespace ExtIO_RTLSDR_u8.Tests
             Assert.False(Control<ComboBox>("cbxBuffer").Enabled);
             ExtIO.StopHW();
             Assert.True(devices.Enabled && Control<ComboBox>("cbxBuffer").Enabled);
+
+            // Device 2 is unplugged: choosing it fails, and choosing device 1 again reopens that.
+            devices.SelectedIndex = 0;
+            Environment.SetEnvironmentVariable("RTLSDR_STUB_DEVICES", "1");
+            devices.SelectedIndex = 1;
+            Assert.Null(ExtIO_Proxy.ViewModel);
+            devices.SelectedIndex = 0;
+            Assert.Equal(29, ExtIO_Proxy.ViewModel.GainValues.Length);
         }
 
         [Fact]
