@@ -17,7 +17,7 @@ namespace ExtIO_RTLSDR_u8
         [DllImport("user32")]
         static extern int MessageBox(IntPtr hWnd, string text, string caption, int options);
 
-        const int ICON_EXLAIM = 48;
+        const int MB_ICONEXCLAMATION = 48;
         const int MB_OK = 0;
         const int MB_TOPMOST = 0x00040000;
         const int MB_SYSTEMMODAL = 0x00001000;
@@ -108,7 +108,7 @@ namespace ExtIO_RTLSDR_u8
                 catch (RtlException e)
                 {
                     Logger.Error(e);
-                    MessageBox(IntPtr.Zero, "Cannot open RTLSDR device", "ERROR", MB_SYSTEMMODAL | MB_OK | MB_TOPMOST | ICON_EXLAIM);
+                    MessageBox(IntPtr.Zero, "Cannot open RTLSDR device", "ERROR", MB_SYSTEMMODAL | MB_OK | MB_TOPMOST | MB_ICONEXCLAMATION);
                 }
             }
         }

@@ -285,8 +285,8 @@ namespace ExtIO_RTLSDR_u8
 
         #region BRIDGING/COMPLEX CONVERSION
 
-        private DcRemover _dcRemover1 = new DcRemover(0.00001f);
-        private DcRemover _dcRemover2 = new DcRemover(0.00001f);
+        private DcRemover _dcRemoverI = new DcRemover(0.00001f);
+        private DcRemover _dcRemoverQ = new DcRemover(0.00001f);
 
         unsafe void RTLSDR_OnReadAsync(byte* buf, uint len)
         {
@@ -322,8 +322,8 @@ namespace ExtIO_RTLSDR_u8
             // the interleaved pairs and keeping its own running estimate.
             if (IsDcRemove)
             {
-                _dcRemover1.ProcessInterleaved(_iqPtr, cmpLen);
-                _dcRemover2.ProcessInterleaved(_iqPtr + 1, cmpLen);
+                _dcRemoverI.ProcessInterleaved(_iqPtr, cmpLen);
+                _dcRemoverQ.ProcessInterleaved(_iqPtr + 1, cmpLen);
             }
 
             if (cmpLen != _bufferLength)
