@@ -217,17 +217,15 @@ namespace ExtIO_RTLSDR_u8
         /// </summary>
         public static int StartHW(uint freq)
         {
-            var v = ViewModel;
-            v.LO = freq;
-            v.Start();
+            ViewModel.LO = freq;
+            ViewModel.Start();
 
-            return (int)v.BufferLength;
+            return (int)ViewModel.BufferLength;
         }
 
         public static void StopHW()
         {
-            var v = ViewModel;
-            v.Stop();
+            ViewModel.Stop();
         }
 
         public static void ShowGUI()

@@ -209,7 +209,7 @@ namespace ExtIO_RTLSDR_u8
                     Logger.Error("rtlsdr_close: {0}", err);
                 }
 
-                _deviceHandle = (IntPtr)0;
+                _deviceHandle = IntPtr.Zero;
             }
 
             if (disposing)

@@ -63,7 +63,7 @@ namespace ExtIO_RTLSDR_u8.RTLHW
 			{
 				cbxDirect.Items.Clear();
 				cbxDirect.Items.AddRange(directS);
-				cbxDirect.SelectedIndex = (int)ExtIO_Proxy.ViewModel.DirectSamplingMode;
+				cbxDirect.SelectedIndex = ExtIO_Proxy.ViewModel.DirectSamplingMode;
 
 				chkTunerAGC.Checked = ExtIO_Proxy.ViewModel.IsTunerAGC;
 				chkRTLAGC.Checked = ExtIO_Proxy.ViewModel.IsRTLAGC;
@@ -73,13 +73,10 @@ namespace ExtIO_RTLSDR_u8.RTLHW
 
 				cbxDevice.Items.Clear();
 				{
-					int index = 0;
 					foreach (var device in ExtIO_Proxy.EnumDevices())
 					{
 						var text = string.Format("{0}: {1}", device.Index + 1, device.Name);
 						cbxDevice.Items.Add(text);
-
-						index ++;
 					}
 
 					// With no devices found, nothing is selected.
@@ -313,7 +310,7 @@ namespace ExtIO_RTLSDR_u8.RTLHW
 				{
 
 					vat = cbxBuffer.Items[i] as TextValue;
-					if (vat.Value == (long)cval)
+					if (vat.Value == cval)
 					{
 						bi = i;
 						break;
